@@ -17,7 +17,10 @@ namespace dravibex.kz_chat
             WindowsIdentity current = WindowsIdentity.GetCurrent();
             // The user SID is appended so each user on a shared machine gets their own event name
             // and their own instance.
-            string SID = (current != null) && (current.User != null) ? current.User.ToString() : String.Empty;
+            string SID = String.Empty;
+            // Mono has no SID and throws NotImplementedException; the name then goes without it.
+            try { SID = (current != null) && (current.User != null) ? current.User.ToString() : String.Empty; }
+            catch (NotImplementedException) { }
             string singleAppComEventName = "{9B8299C1-C109-4A67-B1CB-033694F86B66}" + "{" + SID + "}";
 
             // True means another instance was signalled or an update copy was done, so this
