@@ -19,6 +19,16 @@ public class ProgramTests
         return dir;
     }
 
+    /// <summary>
+    /// The settings file of Form1, under the run's own application-data folder.
+    /// </summary>
+    public static dravibex_kz FormSettings(string site = "http://127.0.0.1:1/")
+    {
+        dravibex_kz bo = new dravibex_kz(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "dravibex.kz", "settings.xml"));
+        bo.XMLWriteSettings("site", site);
+        return bo;
+    }
+
     public static void WaitFor(Func<bool> done)
     {
         for (int i = 0; i < 100 && !done(); i++) { Application.DoEvents(); Thread.Sleep(50); }
@@ -68,6 +78,7 @@ public class ProgramTests
     [Fact]
     public void UpdateIsCopiedThenCleanedAtRestart()
     {
+        FormSettings();
         string dir = TempDir(), update = Path.Combine(dir, "update");
         Directory.CreateDirectory(update);
         string exe = typeof(Form1).Assembly.Location;
@@ -89,6 +100,7 @@ public class ProgramTests
     [Fact]
     public void SecondStartShowsTheRunningWindow()
     {
+        FormSettings();
         Form1 form = new Form1();
         SingleInstanceClass.form = form;
         form.Show();
