@@ -220,8 +220,13 @@ namespace dravibex.kz_chat
             Application.DoEvents();
         }
 
+        /// <summary>
+        /// Where WM_MOUSEACTIVATE is not sent (Mono), the click arrives here and does the same.
+        /// </summary>
         private void PopupWindow_Click(object sender, EventArgs e)
         {
+            hide_timer.Enabled = true;
+            FormOwner.Invoke(new Action(() => { FormOwner.ShowForm(); }));
         }
 
         /// <summary>
