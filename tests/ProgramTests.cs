@@ -12,7 +12,7 @@ using Xunit;
 
 public class ProgramTests
 {
-    public static string TempDir()
+    internal static string TempDir()
     {
         string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
         Directory.CreateDirectory(dir);
@@ -22,14 +22,14 @@ public class ProgramTests
     /// <summary>
     /// The settings file of Form1, under the run's own application-data folder.
     /// </summary>
-    public static dravibex_kz FormSettings(string site = "http://127.0.0.1:1/")
+    internal static dravibex_kz FormSettings(string site = "http://127.0.0.1:1/")
     {
         dravibex_kz bo = new dravibex_kz(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "dravibex.kz", "settings.xml"));
         bo.XMLWriteSettings("site", site);
         return bo;
     }
 
-    public static void WaitFor(Func<bool> done)
+    internal static void WaitFor(Func<bool> done)
     {
         for (int i = 0; i < 100 && !done(); i++) { Application.DoEvents(); Thread.Sleep(50); }
     }
