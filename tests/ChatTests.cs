@@ -36,7 +36,7 @@ public class ChatServer : IDisposable
     /// </summary>
     public dravibex_kz Use(string file = null)
     {
-        dravibex_kz bo = file == null ? ProgramTests.FormSettings(Site) : new dravibex_kz(file);
+        dravibex_kz bo = new dravibex_kz(file ?? ProgramTests.FormFile);
         bo.XMLWriteSettings("site", Site);
         bo.Settings.LastRefresh = 0;
         return bo;

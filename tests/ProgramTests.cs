@@ -22,11 +22,14 @@ public class ProgramTests
     /// <summary>
     /// The settings file of Form1, under the run's own application-data folder.
     /// </summary>
-    internal static dravibex_kz FormSettings(string site = "http://127.0.0.1:1/")
+    internal static readonly string FormFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "dravibex.kz", "settings.xml");
+
+    /// <summary>
+    /// Points Form1 at a port where nothing listens.
+    /// </summary>
+    internal static void FormSettings()
     {
-        dravibex_kz bo = new dravibex_kz(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "dravibex.kz", "settings.xml"));
-        bo.XMLWriteSettings("site", site);
-        return bo;
+        new dravibex_kz(FormFile).XMLWriteSettings("site", "http://127.0.0.1:1/");
     }
 
     internal static void WaitFor(Func<bool> done)
