@@ -53,8 +53,7 @@ namespace ctor.libs {
                 try {
                     // A null key or a registry failure is swallowed silently, so the caller gets
                     // no sign the change did not happen.
-                    RegistryKey reg = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
-
+                    using (RegistryKey reg = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true))
                     if (value) {
                         // Writes only when no value exists yet, so an entry left pointing at an
                         // older executable path is kept as is.

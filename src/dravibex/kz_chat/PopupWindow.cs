@@ -146,9 +146,10 @@ namespace dravibex.kz_chat
             popup.Opacity = 0;
             popup.BackgroundImage = bmp;
             popup.BackgroundImageLayout = ImageLayout.Stretch;
-            // The owner's shared bitmap replaces the blank one assigned above, so the blank bitmap
-            // ends up unused.
+            // The owner's shared bitmap replaces the blank one assigned above, which is then
+            // disposed.
             popup.BackgroundImage = owner.bmp;
+            bmp.Dispose();
             popup.Show();
             if (delay_time < 0) delay_time = 1000;
             // Set after Show, which is fine because close_timer is only enabled once the fade-in

@@ -30,8 +30,8 @@ namespace dravibex.kz_chat
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
             form = new Form1();
-            // Must be assigned before the listener thread sees a signal, because it calls
-            // form.Invoke.
+            // The listener thread brings the form forward only once it is assigned here and its
+            // handle is created; a signal before that is dropped.
             SingleInstanceClass.form = form;
             Application.Run(form);
         }

@@ -132,8 +132,9 @@ namespace dravibex.kz_chat
             while (!worker.CancellationPending)
             {
                 // The one-second timeout lets the loop check CancellationPending regularly; a
-                // result of 0 means the event was signalled.
-                if (WaitHandle.WaitAny(waitHandles, 1000) == 0)
+                // result of 0 means the event was signalled. A signal before the form is assigned
+                // and its handle created is dropped, as the form is being shown then anyway.
+                if (WaitHandle.WaitAny(waitHandles, 1000) == 0 && form != null && form.IsHandleCreated)
                 {
                     form.Invoke(new Action(() => { form.ShowForm(); }));
                 }
