@@ -13,7 +13,7 @@ namespace ctor.controls {
     /// при попытке открытия нового окна
     /// </summary>
     public class WebBrowserEx : WebBrowser {
-        private System.Windows.Forms.AxHost.ConnectionPointCookie cookie;
+        private AxHost.ConnectionPointCookie cookie;
         private DWebBrowserEvent2Helper helper;
 
         [PermissionSet(SecurityAction.LinkDemand, Name = "FullTrust")]
@@ -32,10 +32,8 @@ namespace ctor.controls {
                 if (selection != null) {
                     var range = selection.createRange() as IHTMLTxtRange;
                     if (range != null) {
-                        var htmlFragment = range.htmlText;
-                        var text = range.text;
                         // Characters U+2000 are replaced with ordinary spaces before copying.
-                        Clipboard.SetText((text.Replace("\u2000", " ")));
+                        Clipboard.SetText(range.text.Replace("\u2000", " "));
                     }
                 }
             } catch { }
@@ -70,7 +68,7 @@ namespace ctor.controls {
         protected override void CreateSink() {
             base.CreateSink();
             this.helper = new DWebBrowserEvent2Helper(this);
-            this.cookie = new System.Windows.Forms.AxHost.ConnectionPointCookie(this.ActiveXInstance, this.helper, typeof(DWebBrowserEvents2));
+            this.cookie = new AxHost.ConnectionPointCookie(this.ActiveXInstance, this.helper, typeof(DWebBrowserEvents2));
         }
 
         [PermissionSet(SecurityAction.LinkDemand, Name = "FullTrust")]
